@@ -54,7 +54,7 @@ print("top_level_categories:", [str(c) for c in librarymanager.top_level_categor
 category = text.categories[0]
 print("category of Text:", category.guid, category.default_name, category.name, repr(category.localized_name), category.version)
 print("its parent:", category.parent, "== get_category:", category.parent == librarymanager.get_category(category.parent.guid))
-print("ordering: Utilities before Text:", category.parent.CompareTo(category), "Text before Utilities:", category.CompareTo(category.parent), "with itself:", category.CompareTo(category))
+print("ordering by name: Utilities.CompareTo(Text):", category.parent.CompareTo(category), "Text.CompareTo(Utilities):", category.CompareTo(category.parent), "with itself:", category.CompareTo(category))
 
 print("== a project's library managers")
 print("app.is_libman:", app.is_libman, "proj.has_library_manager:", proj.has_library_manager)

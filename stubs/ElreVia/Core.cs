@@ -35,8 +35,7 @@ namespace PELTELOR.ElreVia.Core.Components
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class TypeGuidAttribute : Attribute
   {
-    public TypeGuidAttribute(string guid) => Guid = new Guid(guid);
-    public Guid Guid { get; }
+    public TypeGuidAttribute(string guid) { }
   }
 }
 
