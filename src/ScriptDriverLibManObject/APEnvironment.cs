@@ -55,7 +55,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
 
     public static ILibraryDownloadManager LibraryDownloadManager
     {
-      get { return s_bag.Value.LibraryDownloadManager.Value; }
+      get { return s_bag.Value.LibraryDownloadManagerProvider.Value; }
     }
 
     private static readonly Lazy<DependencyBag> s_bag = new Lazy<DependencyBag>(() => new DependencyBag());
@@ -97,6 +97,6 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
     public ISharedSingleInstanceProvider<ILibraryLoader15> LibraryLoaderProvider { get; private set; }
 
     [InjectSingleInstance(Shared = true)]
-    public ISharedSingleInstanceProvider<ILibraryDownloadManager> LibraryDownloadManager { get; private set; }
+    public ISharedSingleInstanceProvider<ILibraryDownloadManager> LibraryDownloadManagerProvider { get; private set; }
   }
 }

@@ -48,9 +48,9 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
     public void add_library(string name)
     {
       int id;
-      using (var wrapparr = GetModifyable())
+      using (var wrapper = GetModifyable())
       {
-        var libman = wrapparr.LibManObject as ILibManObject2;
+        var libman = wrapper.LibManObject as ILibManObject2;
         if (libman == null)
           throw new System.InvalidOperationException(Resources.LibManObjectDoesNotImplementILibManObject2);
 
@@ -68,7 +68,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
         id = libman.Add(libManItem);
         TryLoad(libManItem);
 
-        wrapparr.Commit();
+        wrapper.Commit();
       }
       // Now that we added a new library, it may happen that this is a superseding version of a library that was still unbound.
       // If this is the case, we want to resolve it immediately..
@@ -99,14 +99,14 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
 
     public void remove_library(string name)
     {
-      using (var wrapparr = GetModifyable())
+      using (var wrapper = GetModifyable())
       {
-        foreach (var libManItem in wrapparr.LibManObject.GetAllLibraries(false))
+        foreach (var libManItem in wrapper.LibManObject.GetAllLibraries(false))
         {
           if (name.Equals(libManItem.Name, StringComparison.OrdinalIgnoreCase))
           {
-            wrapparr.LibManObject.Remove(libManItem);
-            wrapparr.Commit();
+            wrapper.LibManObject.Remove(libManItem);
+            wrapper.Commit();
             return;
           }
         }
@@ -178,12 +178,12 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
     public void add_library(IManagedLib library)
     {
       int id;
-      using (var wrapparr = GetModifyable())
+      using (var wrapper = GetModifyable())
       {
-        var readable = wrapparr.LibManObject;
+        var libman = wrapper.LibManObject;
 
         var managedLibrary = ManagedLib.Unwrap(library);
-        var libManItem = readable.CreateManagedLibManItem(managedLibrary);
+        var libManItem = libman.CreateManagedLibManItem(managedLibrary);
 
         var attrs = libManItem as IExtendedLibManItemAttributes;
         if (attrs != null)
@@ -197,11 +197,11 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
           attrs4.QualifiedOnly = true;
         }
 
-        id = readable.Add(libManItem);
+        id = libman.Add(libManItem);
 
         TryLoad(libManItem);
 
-        wrapparr.Commit();
+        wrapper.Commit();
       }
       // Now that we added a new library, it may happen that this is a superseding version of a library that was still unbound.
       // If this is the case, we want to resolve it immediately..
@@ -210,10 +210,10 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
 
     private static void TryLoad(ILibManItem item)
     {
-      var x = item as ILibManItem2;
-      if (x != null)
+      var item2 = item as ILibManItem2;
+      if (item2 != null)
       {
-        x.TryLoad();
+        item2.TryLoad();
         return;
       }
 

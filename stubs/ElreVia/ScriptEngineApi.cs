@@ -111,7 +111,7 @@ namespace PELTELOR.ElreVia.ScriptEngine.BasicFunctionality
     IManagedLib Wrap(IManagedLibrary library);
     ILibraryCategory Unwrap(ILibCategory scriptCategory);
     IManagedLibrary Unwrap(IManagedLib scriptLibrary);
-    IManagedLibraryRepository Unwrap(ILibRepository scriptManager);
+    IManagedLibraryRepository Unwrap(ILibRepository scriptRepository);
   }
 
   public interface IScriptLibManObjectMarker

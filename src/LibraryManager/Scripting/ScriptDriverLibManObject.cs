@@ -54,9 +54,9 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
             return ManagedLib.Unwrap(scriptLibrary);
         }
 
-        public IManagedLibraryRepository Unwrap(ILibRepository scriptManager)
+        public IManagedLibraryRepository Unwrap(ILibRepository scriptRepository)
         {
-            return LibRepository.Unwrap(scriptManager);
+            return LibRepository.Unwrap(scriptRepository);
         }
 
     }
