@@ -29,13 +29,13 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
         public IEnumerator<string> GetEnumerator()
         {
             this.EnsureLibrariesLoaded();
-            return (IEnumerator<string>)((ILibManItem3)_scriptLibraryReference.LibManItem5).GetParameterValues().Keys.GetEnumerator();
+            return _scriptLibraryReference.LibManItem5.GetParameterValues().Keys.GetEnumerator();
         }
 
         public Int32 __len__()
         {
             this.EnsureLibrariesLoaded();
-            return ((ILibManItem3)_scriptLibraryReference.LibManItem5).GetParameterValues().Count;
+            return _scriptLibraryReference.LibManItem5.GetParameterValues().Count;
         }
 
         public String this[String name]
@@ -44,7 +44,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
             {
                 this.EnsureLibrariesLoaded();
                 name = name.ToUpperInvariant();
-                Core.LanguageModel.IExpression expr = ((ILibManItem3)_scriptLibraryReference.LibManItem5).GetParameterValues()[name];
+                Core.LanguageModel.IExpression expr = _scriptLibraryReference.LibManItem5.GetParameterValues()[name];
                 if (expr == null)
                 {
                     throw new KeyNotFoundException(name);

@@ -13,13 +13,13 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
 
         public override Boolean is_placeholder { get { return true; } }
 
-        public String placeholder_name { get { return ((IPlaceholderLibManItem)MyItem).PlaceholderName; } }
+        public String placeholder_name { get { return MyItem.PlaceholderName; } }
 
         public String default_resolution
         {
             get
             {
-                return ((IPlaceholderLibManItem)MyItem).DefaultResolution;
+                return MyItem.DefaultResolution;
             }
             set
             {
@@ -31,7 +31,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
         {
             get
             {
-                IManagedLibrary lib = ((IPlaceholderLibManItem)MyItem).EffectiveResolution;
+                IManagedLibrary lib = MyItem.EffectiveResolution;
                 if (lib == null)
                 {
                     return null;
@@ -56,7 +56,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
 
         public String resolution_info { get { return MyItem.ResolutionInfo; } }
 
-        public Guid resolver_guid { get { return ((IPlaceholderLibManItem2)MyItem).ResolverGuid; } }
+        public Guid resolver_guid { get { return MyItem.ResolverGuid; } }
     }
 
 }
