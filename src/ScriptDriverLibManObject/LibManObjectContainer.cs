@@ -63,8 +63,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
       var factory = factories[0];
 
       var name = factory.ObjectBaseName ?? factory.Name ?? "Library Manager";
-      Guid guid;
-      var uniqueName = APEnvironment.ObjectMgr.GetUniqueName(_project.handle, _parentGuid, factory.Namespace, name, out guid);
+      var uniqueName = APEnvironment.ObjectMgr.GetUniqueName(_project.handle, _parentGuid, factory.Namespace, name, out _);
       var baseObject = (ILibManObject)factory.Create();
       return APEnvironment.ObjectMgr.AddObject(_project.handle, _parentGuid, Guid.NewGuid(), baseObject, uniqueName, -1);
     }

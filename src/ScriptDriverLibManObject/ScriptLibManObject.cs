@@ -166,8 +166,7 @@ namespace PELTELOR.ElreVia.ScriptDriverLibManObject
     {
       get
       {
-        var theItem  = this.GetReadable().Find(id);
-        return Wrap(theItem);
+        return Wrap(this.GetReadable().Find(id));
       }
     }
 
